@@ -1,0 +1,10 @@
+namespace NubLang.Ast;
+
+/// <summary>
+/// Type-checked counterpart of UnaryOperatorSyntax, listing the same members.
+/// </summary>
+public enum UnaryOperator
+{
+    Negate,
+    Invert
+}

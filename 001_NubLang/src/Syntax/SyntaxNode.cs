@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace NubLang.Syntax;
+
+public abstract record SyntaxNode(
+    List<Token> Tokens
+)
+{
+    /// <summary>
+    /// Each node type returns its own copy; the derived records narrow the return type.
+    /// </summary>
+    public abstract SyntaxNode CloneNode();
+}
