@@ -5,7 +5,7 @@ using MediatR;
 
 namespace NubLang.LSP;
 
-using static OmniSharp.Extensions.LanguageServer.Protocol.Models.TextDocumentSyncKind;
+using static OmniSharp.Extensions.LanguageServer.Protocol.Server.Capabilities.TextDocumentSyncKind;
 
 /// <summary>
 /// Each open, change, save and close event goes through the same full re-read and regeneration of

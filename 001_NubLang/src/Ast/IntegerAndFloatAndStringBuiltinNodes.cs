@@ -45,7 +45,7 @@ namespace NubLang.Ast
     /// <summary>
     /// Always typed as the shared string type; Value is the only child walked.
     /// </summary>
-    public record ConvertCStringToStringNode(List<Token> Tokens, ExpressionNode Value) : RValueExpressionNode(Tokens, NubStringType.Instance)
+    public record ConvertCStringToStringNode(List<Token> Tokens, ExpressionNode Value) : RValueExpressionNode(Tokens, new NubStringType())
     {
         public ExpressionNode Value { get; init; } = Value;
 

@@ -15,6 +15,6 @@ public record CStringLiteralNode(List<Token> Tokens, string Value) : RValueExpre
 /// <summary>
 /// Value is an sbyte, so only -128 through 127 can be held.
 /// </summary>
-public record I8LiteralNode(List<Token> Tokens, sbyte Value) : RValueExpressionNode(Tokens, new NubI8Type()) {
+public record I8LiteralNode(List<Token> Tokens, sbyte Value) : RValueExpressionNode(Tokens, new NubIntType(true, 8)) {
     public override IEnumerable<Node?> Children() => [];
 }

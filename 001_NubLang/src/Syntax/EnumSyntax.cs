@@ -7,4 +7,9 @@ public record EnumSyntax(List<Token> Tokens, string Name, bool Exported, TypeSyn
     : DefinitionSyntax(Tokens, Name, Exported) {
     public TypeSyntax Type { get; init; } = Type;
     public List<EnumFieldSyntax> Fields { get; init; } = Fields;
+
+    public override EnumSyntax CloneNode()
+    {
+        return new EnumSyntax(this);
+    }
 }

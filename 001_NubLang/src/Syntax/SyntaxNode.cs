@@ -9,5 +9,5 @@ public abstract record SyntaxNode(
     /// <summary>
     /// Each node type returns its own copy; the derived records narrow the return type.
     /// </summary>
-    public abstract SyntaxNode CloneNode();
+    public virtual SyntaxNode CloneNode() => this with { };
 }
