@@ -1,5 +1,7 @@
 using NubLang.Ast;
+using System.Diagnostics;
 using NubLang.Diagnostics;
+using NubLang.Generation;
 using NubLang.Syntax;
 
 namespace NubLang.Tests;
@@ -33,6 +35,51 @@ internal static class Nub
         }
 
         return (units, diagnostics);
+    }
+
+    /// <summary>
+    /// C functions that the test programs declare extern to print their values.
+    /// </summary>
+    private const string PrintHelpers = """
+        #include <stdio.h>
+        #include <stdint.h>
+        typedef struct { uint64_t length; char* data; } string;
+        void print_i64(int64_t v) { printf("%lld\n", (long long)v); }
+        void print_u64(uint64_t v) { printf("%llu\n", (unsigned long long)v); }
+        void print_f64(double v) { printf("%g\n", v); }
+        void print_string(string s) { printf("%.*s\n", (int)s.length, s.data); }
+        """;
+
+    /// <summary>
+    /// Checks the files, generates each one's C, compiles and links them with gcc and runs the
+    /// program: its output and exit code.
+    /// </summary>
+    public static (string Output, int ExitCode) Run(params (string FileName, string Source)[] files)
+    {
+        var (units, diagnostics) = Check(files);
+        Assert.Empty(Describe(diagnostics));
+        var directory = Directory.CreateTempSubdirectory("nub").FullName;
+        var sources = new List<string> { Path.Combine(directory, "print.c") };
+        File.WriteAllText(sources[0], PrintHelpers);
+        foreach (var (unit, file) in units.Zip(files))
+        {
+            sources.Add(Path.Combine(directory, file.FileName + ".c"));
+            File.WriteAllText(sources[^1], new Generator(unit).Emit());
+        }
+
+        var (compilerOutput, compilerExit) = Execute("gcc", ["-o", Path.Combine(directory, "program"), .. sources]);
+        Assert.True(compilerExit == 0, compilerOutput);
+        return Execute(Path.Combine(directory, "program"), []);
+    }
+
+    private static (string Output, int ExitCode) Execute(string program, List<string> arguments)
+    {
+        var startInfo = new ProcessStartInfo(program, arguments) { RedirectStandardOutput = true, RedirectStandardError = true };
+        using var process = Process.Start(startInfo)!;
+        var error = process.StandardError.ReadToEndAsync();
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return (output + error.Result, process.ExitCode);
     }
 
     /// <summary>

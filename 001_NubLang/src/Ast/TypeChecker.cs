@@ -1077,10 +1077,16 @@ public sealed class TypeChecker
             var structType = new NubStructType(moduleName, structDef.Name, new List<NubStructFieldType>());
             _typeCache[key] = structType;
 
-            var fields = structDef.Fields
-                .Select(x => new NubStructFieldType(x.Name, ResolveType(x.Type), x.Value is not null))
-                .ToList();
-            structType.Fields.AddRange(fields);
+            // The fields resolve in a root scope of the struct's own module, as a prototype's types
+            // do in CheckIdentifier.
+            using (BeginRootScope(moduleName))
+            {
+                var fields = structDef.Fields
+                    .Select(x => new NubStructFieldType(x.Name, ResolveType(x.Type), x.Value is not null))
+                    .ToList();
+                structType.Fields.AddRange(fields);
+            }
+
             return structType;
         }
         finally
