@@ -10,7 +10,7 @@ public class GeneratorTests
         extern "print_string" func print_string(s: string)
         """;
 
-    private static string Main(string body, string imports = "") => $$"""
+    private static string MainModule(string body, string imports = "") => $$"""
         module "main"
         {{imports}}
         {{Prints}}
@@ -33,7 +33,7 @@ public class GeneratorTests
                 for p, i in points { sum = sum + p.x * p.y + i }
                 return sum
             }
-            """), ("main.nub", Main("""
+            """), ("main.nub", MainModule("""
                 let path = struct geometry::Path {
                     points = [struct geometry::Point { x = 1, y = 2 }, struct geometry::Point { x = 3, y = 4 }, struct geometry::Point { x = 5, y = 6 }]
                     kind = geometry::Kind.Closed
@@ -54,7 +54,7 @@ public class GeneratorTests
     [Fact]
     public void Defers_RunInReverseBeforeReturnBreakAndBlockEnd_AfterTheReturnValue()
     {
-        var (output, exitCode) = Nub.Run(("main.nub", Main("""
+        var (output, exitCode) = Nub.Run(("main.nub", MainModule("""
                 defer print_i64(1)
                 defer print_i64(2)
                 let i: i64 = 0
@@ -77,7 +77,7 @@ public class GeneratorTests
     [Fact]
     public void ForLoops_WithAndWithoutIndex_CopyTheElementAndEvaluateTheTargetOnce()
     {
-        var (output, _) = Nub.Run(("main.nub", Main("""
+        var (output, _) = Nub.Run(("main.nub", MainModule("""
                 let values = [10, 20]
                 for v in values { v = 0; print_i64(v) }
                 for v, i in once([7, 8]) { print_u64(i); print_i64(v) }
@@ -95,7 +95,7 @@ public class GeneratorTests
     [Fact]
     public void Plus_JoinsStringsAndCStringsIntoNewMemory()
     {
-        var (output, _) = Nub.Run(("main.nub", Main("""
+        var (output, _) = Nub.Run(("main.nub", MainModule("""
                 let s = "ab" + "cd"
                 let c: cstring = "x"
                 let joined = c + "yz" + c
@@ -111,7 +111,7 @@ public class GeneratorTests
     [Fact]
     public void Literals_KeepTheirTypesAtTheExtremes_AndIntegersWiden()
     {
-        var (output, _) = Nub.Run(("main.nub", Main("""
+        var (output, _) = Nub.Run(("main.nub", MainModule("""
                 let big: u64 = 18446744073709551615
                 let min: i64 = 0x8000000000000000
                 let small: u8 = 200

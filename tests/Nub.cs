@@ -67,19 +67,16 @@ internal static class Nub
             File.WriteAllText(sources[^1], new Generator(unit).Emit());
         }
 
-        var (compilerOutput, compilerExit) = Execute("gcc", ["-o", Path.Combine(directory, "program"), .. sources]);
-        Assert.True(compilerExit == 0, compilerOutput);
+        Assert.Equal(0, Execute("gcc", ["-o", Path.Combine(directory, "program"), .. sources]).ExitCode);
         return Execute(Path.Combine(directory, "program"), []);
     }
 
     private static (string Output, int ExitCode) Execute(string program, List<string> arguments)
     {
-        var startInfo = new ProcessStartInfo(program, arguments) { RedirectStandardOutput = true, RedirectStandardError = true };
-        using var process = Process.Start(startInfo)!;
-        var error = process.StandardError.ReadToEndAsync();
+        using var process = Process.Start(new ProcessStartInfo(program, arguments) { RedirectStandardOutput = true })!;
         var output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
-        return (output + error.Result, process.ExitCode);
+        return (output, process.ExitCode);
     }
 
     /// <summary>

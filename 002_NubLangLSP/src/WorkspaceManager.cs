@@ -1,4 +1,5 @@
 using NubLang.Ast;
+using NubLang.Diagnostics;
 using NubLang.Generation;
 using NubLang.Syntax;
 using OmniSharp.Extensions.LanguageServer.Protocol;
@@ -14,6 +15,8 @@ public class WorkspaceManager
     /// </summary>
     private readonly Dictionary<string, SyntaxTree> _syntaxTrees;
     private readonly Dictionary<string, CompilationUnit> _compilationUnits;
+    // Each file's tokenizer and parser diagnostics, published with its type checker's in Generate.
+    private readonly Dictionary<string, List<Diagnostic>> _syntaxDiagnostics = new();
     private DiagnosticsPublisher _diagnosticsPublisher;
     private ILanguageServerFacade _server;
 
@@ -35,11 +38,10 @@ public class WorkspaceManager
             var text = File.ReadAllText(file);
             var lexer = new Tokenizer(file, text);
             lexer.Tokenize();
-            this._diagnosticsPublisher.Publish(file, lexer.Diagnostics);
             var parser = new Parser();
 
             var tree = parser.Parse(lexer.Tokens);
-            this._diagnosticsPublisher.Publish(file, parser.Diagnostics);
+            this._syntaxDiagnostics[file] = [.. lexer.Diagnostics, .. parser.Diagnostics];
             // Indexing overwrites, so scanning the same file again replaces its tree instead of
             // throwing.
             this._syntaxTrees[file] = tree;
@@ -56,10 +58,9 @@ public class WorkspaceManager
         var text = File.ReadAllText(p);
         var lexer = new Tokenizer(p, text);
         lexer.Tokenize();
-        this._diagnosticsPublisher.Publish(path, lexer.Diagnostics);
         var parser = new Parser();
         var tree = parser.Parse(lexer.Tokens);
-        this._diagnosticsPublisher.Publish(path, parser.Diagnostics);
+        this._syntaxDiagnostics[p] = [.. lexer.Diagnostics, .. parser.Diagnostics];
         this._syntaxTrees[p] = tree;
         this.Generate();
     }
@@ -75,7 +76,7 @@ public class WorkspaceManager
         {
             var tc = new TypeChecker(tree, modules);
             var units = tc.Check();
-            this._diagnosticsPublisher.Publish(path, tc.Diagnostics);
+            this._diagnosticsPublisher.Publish(path, [.. this._syntaxDiagnostics[path], .. tc.Diagnostics]);
             this._compilationUnits[path] = units;
             var generator = new Generator(units);
             var code = generator.Emit();
