@@ -25,7 +25,7 @@ public class GeneratorTests
         var (output, exitCode) = Nub.Run(("geometry.nub", """
             module "geometry"
             export struct Point { x: i32, y: i32 }
-            export struct Path { points: [3]Point, kind: u8 }
+            export struct Path { points: [3]Point, kind: u8 = Kind.Closed }
             export enum Kind: u8 { Open, Closed = 7 }
             export func shift(p: ^Point, by: i32) { p^.x = p^.x + by; p^.y = p^.y + by }
             export func total(points: []Point): i64 {
@@ -36,7 +36,6 @@ public class GeneratorTests
             """), ("main.nub", MainModule("""
                 let path = struct geometry::Path {
                     points = [struct geometry::Point { x = 1, y = 2 }, struct geometry::Point { x = 3, y = 4 }, struct geometry::Point { x = 5, y = 6 }]
-                    kind = geometry::Kind.Closed
                 }
                 geometry::shift(&path.points[0], 10)
                 let n: i64 = 0

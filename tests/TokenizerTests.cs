@@ -28,5 +28,19 @@ public class TokenizerTests
         var diagnostic = Assert.Single(tokenizer.Diagnostics);
         Assert.Equal(DiagnosticSeverity.Error, diagnostic.Severity);
         Assert.Equal("Unknown token '$'", diagnostic.Message);
+        Assert.Equal(new SourceSpan("a.nub", new(3, 1), new(3, 1)), diagnostic.Span);
+    }
+
+    [Fact]
+    public void Tokenize_CountsTheNewlineThatEndsAnUnclosedStringOnce()
+    {
+        var tokenizer = new Tokenizer("a.nub", "\"open\nnext");
+        tokenizer.Tokenize();
+
+        Assert.Equal(
+        [
+            new StringLiteralToken(new SourceSpan("a.nub", new(1, 1), new(1, 6)), "open"),
+            new IdentifierToken(new SourceSpan("a.nub", new(2, 1), new(2, 5)), "next"),
+        ], tokenizer.Tokens);
     }
 }

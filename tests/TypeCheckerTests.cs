@@ -43,10 +43,13 @@ public class TypeCheckerTests
                 let b = lib::twice(1)
                 let c = twice(1, 2)
                 let d = nope
+                let big: u8 = 300
+                let color = struct Shade { }
                 let e: i64 = 3
                 return e
             }
             func twice(v: i64): i64 { return v }
+            enum Shade { Dark }
             """));
 
         Assert.Equal(
@@ -55,6 +58,8 @@ public class TypeCheckerTests
             "main.nub:4:13 Module lib not found",
             "main.nub:5:22 Function func(i64): i64 expects 1 parameters but got 2",
             "main.nub:6:13 There is no identifier named nope",
+            "main.nub:7:19 Literal 300 does not fit type u8",
+            "main.nub:8:17 The type of a struct initializer must be a struct",
         ], Nub.Describe(diagnostics));
         Assert.True(units[1].Functions[0].Body!.Statements is [VariableDeclarationNode { Name: "e" }, ReturnNode]);
         Assert.Equal(2, units[1].Functions.Count);

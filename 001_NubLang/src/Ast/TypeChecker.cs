@@ -294,8 +294,8 @@ public sealed class TypeChecker
             ModuleIdentifierSyntax e => CheckModuleIdentifier(e, expectedType),
             BoolLiteralSyntax e => CheckBoolLiteral(e, expectedType),
             StringLiteralSyntax e => CheckStringLiteral(e, expectedType),
-            IntLiteralSyntax e => CheckIntLiteral(e, expectedType),
-            FloatLiteralSyntax e => CheckFloatLiteral(e, expectedType),
+            IntLiteralSyntax e => CheckLiteral(e, e.Value, expectedType, () => CheckIntLiteral(e, expectedType)),
+            FloatLiteralSyntax e => CheckLiteral(e, e.Value, expectedType, () => CheckFloatLiteral(e, expectedType)),
             MemberAccessSyntax e => CheckMemberAccess(e, expectedType),
             StructInitializerSyntax e => CheckStructInitializer(e, expectedType),
             InterpretBuiltinSyntax intExpression =>
@@ -770,9 +770,8 @@ public sealed class TypeChecker
     {
         if (expectedType is NubIntType intType)
         {
-            // The Convert.ToXxx calls throw OverflowException or FormatException, not
-            // TypeCheckerException, when the text does not fit the target width. For example, 300
-            // with an expected u8 escapes the per-statement catch.
+            // The Convert.ToXxx calls throw OverflowException or FormatException when the text
+            // does not fit the target width, as 300 for an expected u8; CheckLiteral reports it.
             return intType.Width switch
             {
                 8 => intType.Signed
@@ -804,6 +803,22 @@ public sealed class TypeChecker
         // With no expected int or float type, this branch also covers an expected type of some
         // other kind, such as bool. The caller's type check then reports the mismatch.
         return new I64LiteralNode(expression.Tokens, Convert.ToInt64(expression.Value, expression.Base));
+    }
+
+    /// <summary>
+    /// A literal that does not fit its type is reported at the literal, like the other errors.
+    /// </summary>
+    private static ExpressionNode CheckLiteral(ExpressionSyntax literal, string text, NubType? expectedType, Func<ExpressionNode> check)
+    {
+        try
+        {
+            return check();
+        }
+        catch (Exception e) when (e is OverflowException or FormatException)
+        {
+            var type = expectedType is NubIntType or NubFloatType ? expectedType.ToString() : literal is IntLiteralSyntax ? "i64" : "f64";
+            throw new TypeCheckerException(Diagnostic.Error($"Literal {text} does not fit type {type}").At(literal).Build());
+        }
     }
 
     private ExpressionNode CheckFloatLiteral(FloatLiteralSyntax expression, NubType? expectedType)
@@ -901,11 +916,13 @@ public sealed class TypeChecker
         NubStructType? structType = null;
         if (expression.StructType is not null)
         {
-            // The struct-type syntax is assumed to name a struct. ResolveCustomType returns the
-            // underlying integer type for an enum name instead.
+            // ResolveCustomType returns the underlying integer type for an enum name.
             if (ResolveType(expression.StructType) is not NubStructType explicitlyDenotedType)
             {
-                throw new UnreachableException("Parser fucked up");
+                throw new TypeCheckerException(Diagnostic
+                    .Error("The type of a struct initializer must be a struct")
+                    .At(expression)
+                    .Build());
             }
 
             structType = explicitlyDenotedType;
@@ -940,6 +957,26 @@ public sealed class TypeChecker
             }
 
             initializers.Add(initializer.Key, CheckExpression(initializer.Value, fieldType.Type));
+        }
+
+        // A field with a default that is not given gets its default, checked in the struct's module.
+        var structSyntax = _importedModules[structType.Module].Structs(true).First(x => x.Name == structType.Name);
+        foreach (var field in structSyntax.Fields.Where(x => x.Value is not null && !initializers.ContainsKey(x.Name)))
+        {
+            var fieldType = structType.Fields.First(x => x.Name == field.Name).Type;
+            using (BeginRootScope(structType.Module))
+            {
+                var value = CheckExpression(field.Value!, fieldType);
+                if (value.Type != fieldType)
+                {
+                    throw new TypeCheckerException(Diagnostic
+                        .Error($"Cannot assign {value.Type} to field {field.Name} of type {fieldType}")
+                        .At(field.Value)
+                        .Build());
+                }
+
+                initializers.Add(field.Name, value);
+            }
         }
 
         // Missing fields that have no default give a warning only, not an error.

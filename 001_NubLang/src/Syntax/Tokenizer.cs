@@ -314,10 +314,7 @@ public sealed class Tokenizer(string fileName, string content)
 
                 if (currentString == '\n')
                 {
-                    // The line count rises but the newline is not consumed and the column is not
-                    // reset. The main loop then sees the newline and raises the line count a
-                    // second time.
-                    _line++;
+                    // The newline is not consumed; the main loop counts it.
                     break;
                 }
 
@@ -359,10 +356,10 @@ public sealed class Tokenizer(string fileName, string content)
             }
         }
 
-        // This error has no file position attached, unlike the other tokenizer errors.
         throw new TokenizerException(
             Diagnostic
                 .Error($"Unknown token '{current}'")
+                .At(_fileName, _line, _column)
                 .Build()
         );
     }
