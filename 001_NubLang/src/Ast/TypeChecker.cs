@@ -961,17 +961,17 @@ public sealed class TypeChecker
 
         // A field with a default that is not given gets its default, checked in the struct's module.
         var structSyntax = _importedModules[structType.Module].Structs(true).First(x => x.Name == structType.Name);
-        foreach (var field in structSyntax.Fields.Where(x => x.Value is not null && !initializers.ContainsKey(x.Name)))
+        foreach (var field in structType.Fields.Where(x => x.HasDefaultValue && !initializers.ContainsKey(x.Name)))
         {
-            var fieldType = structType.Fields.First(x => x.Name == field.Name).Type;
+            var defaultValue = structSyntax.Fields.First(x => x.Name == field.Name).Value!;
             using (BeginRootScope(structType.Module))
             {
-                var value = CheckExpression(field.Value!, fieldType);
-                if (value.Type != fieldType)
+                var value = CheckExpression(defaultValue, field.Type);
+                if (value.Type != field.Type)
                 {
                     throw new TypeCheckerException(Diagnostic
-                        .Error($"Cannot assign {value.Type} to field {field.Name} of type {fieldType}")
-                        .At(field.Value)
+                        .Error($"Cannot assign {value.Type} to field {field.Name} of type {field.Type}")
+                        .At(defaultValue)
                         .Build());
                 }
 
