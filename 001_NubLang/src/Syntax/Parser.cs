@@ -171,8 +171,7 @@ public sealed class Parser
                 var fieldName = Expect<IdentifierToken>("a field name").Value;
                 if (TryExpectSymbol(Symbol.Assign))
                 {
-                    var literal = Expect<IntLiteralToken>("an integer");
-                    nextValue = Convert.ToInt64(IntLiteralText(literal), literal.Base);
+                    nextValue = IntValue(Expect<IntLiteralToken>("an integer"));
                 }
 
                 return new EnumFieldSyntax(TokensFrom(fieldStart), fieldName, nextValue++);
@@ -249,7 +248,7 @@ public sealed class Parser
             var size = Expect<IntLiteralToken>("an array size");
             ExpectSymbol(Symbol.CloseBracket);
             var baseType = ParseType();
-            return new ConstArrayTypeSyntax(TokensFrom(start), baseType, Convert.ToInt64(IntLiteralText(size), size.Base));
+            return new ConstArrayTypeSyntax(TokensFrom(start), baseType, IntValue(size));
         }
 
         if (TryExpectSymbol(Symbol.Func))
@@ -585,6 +584,18 @@ public sealed class Parser
     /// Text that Convert.ToInt64(text, base) accepts: a binary literal loses its "0b" prefix.
     /// </summary>
     private static string IntLiteralText(IntLiteralToken token) => token.Base == 2 ? token.Value[2..] : token.Value;
+
+    private long IntValue(IntLiteralToken token)
+    {
+        try
+        {
+            return Convert.ToInt64(IntLiteralText(token), token.Base);
+        }
+        catch (OverflowException)
+        {
+            throw Error($"Integer {token.Value} does not fit i64", token);
+        }
+    }
 
     private List<Token> TokensFrom(int start) => _tokens.GetRange(start, _index - start);
 
