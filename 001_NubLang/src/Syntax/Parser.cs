@@ -188,19 +188,13 @@ public sealed class Parser
         ExpectSymbol(Symbol.Func, "func, struct or enum");
         var funcName = Expect<IdentifierToken>("a function name").Value;
         ExpectSymbol(Symbol.OpenParen);
-        var parameters = new List<FuncParameterSyntax>();
-        while (!TryExpectSymbol(Symbol.CloseParen))
+        var parameters = ParseArguments(() =>
         {
-            if (parameters.Count > 0)
-            {
-                ExpectSymbol(Symbol.Comma);
-            }
-
             var parameterStart = _index;
             var parameterName = Expect<IdentifierToken>("a parameter name").Value;
             ExpectSymbol(Symbol.Colon);
-            parameters.Add(new FuncParameterSyntax(TokensFrom(parameterStart), parameterName, ParseType()));
-        }
+            return new FuncParameterSyntax(TokensFrom(parameterStart), parameterName, ParseType());
+        });
 
         var returnType = TryExpectSymbol(Symbol.Colon) ? ParseType() : new VoidTypeSyntax([]);
         var prototype = new FuncPrototypeSyntax(TokensFrom(start), funcName, exported, externSymbol, parameters, returnType);
@@ -219,6 +213,25 @@ public sealed class Parser
         {
             entries.Add(parseEntry());
             TryExpectSymbol(Symbol.Comma);
+        }
+
+        return entries;
+    }
+
+    /// <summary>
+    /// Reads comma-separated entries up to and including ")", after the "(" has been read.
+    /// </summary>
+    private List<T> ParseArguments<T>(Func<T> parseEntry)
+    {
+        var entries = new List<T>();
+        while (!TryExpectSymbol(Symbol.CloseParen))
+        {
+            if (entries.Count > 0)
+            {
+                ExpectSymbol(Symbol.Comma);
+            }
+
+            entries.Add(parseEntry());
         }
 
         return entries;
@@ -254,16 +267,7 @@ public sealed class Parser
         if (TryExpectSymbol(Symbol.Func))
         {
             ExpectSymbol(Symbol.OpenParen);
-            var parameters = new List<TypeSyntax>();
-            while (!TryExpectSymbol(Symbol.CloseParen))
-            {
-                if (parameters.Count > 0)
-                {
-                    ExpectSymbol(Symbol.Comma);
-                }
-
-                parameters.Add(ParseType());
-            }
+            var parameters = ParseArguments(ParseType);
 
             var returnType = TryExpectSymbol(Symbol.Colon) ? ParseType() : new VoidTypeSyntax([]);
             return new FuncTypeSyntax(TokensFrom(start), parameters, returnType);
@@ -437,17 +441,7 @@ public sealed class Parser
         {
             if (TryExpectSymbol(Symbol.OpenParen))
             {
-                var parameters = new List<ExpressionSyntax>();
-                while (!TryExpectSymbol(Symbol.CloseParen))
-                {
-                    if (parameters.Count > 0)
-                    {
-                        ExpectSymbol(Symbol.Comma);
-                    }
-
-                    parameters.Add(ParseExpression());
-                }
-
+                var parameters = ParseArguments(() => ParseExpression());
                 expression = new FuncCallSyntax(TokensFrom(start), expression, parameters);
             }
             else if (TryExpectSymbol(Symbol.OpenBracket))
