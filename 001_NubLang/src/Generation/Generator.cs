@@ -191,7 +191,7 @@ public sealed class Generator(CompilationUnit unit)
         switch (statement)
         {
             case AssignmentNode assignment:
-                EmitCopy(assignment.Target.Type, Expression(assignment.Target), assignment.Value);
+                EmitCopy(assignment.Target.Type, Expression(assignment.Target), Expression(assignment.Value));
                 break;
             case BlockNode block:
                 EmitBlock(block, false);
@@ -299,30 +299,37 @@ public sealed class Generator(CompilationUnit unit)
         var declaration = CType.Create(type, name);
         if (type is NubConstArrayType && value is ConstArrayInitializerNode initializer)
         {
-            Line($"{declaration} = {{ {string.Join(", ", initializer.Values.Select(Expression))} }};");
+            Line($"{declaration} = {Braces(initializer.Values)};");
+            return;
         }
-        else if (type is NubConstArrayType && (value is not null || valueCode is not null))
-        {
-            Line($"{declaration};");
-            EmitCopy(type, name, value, valueCode);
-        }
-        else if (value is not null || valueCode is not null)
-        {
-            Line($"{declaration} = {valueCode ?? Expression(value!)};");
-        }
-        else
+
+        valueCode ??= value is null ? null : Expression(value);
+        if (valueCode is null)
         {
             Line($"{declaration} = {{0}};");
         }
+        else if (type is NubConstArrayType)
+        {
+            Line($"{declaration};");
+            EmitCopy(type, name, valueCode);
+        }
+        else
+        {
+            Line($"{declaration} = {valueCode};");
+        }
     }
 
-    private void EmitCopy(NubType type, string target, ExpressionNode? value, string? valueCode = null)
+    private void EmitCopy(NubType type, string target, string value)
     {
-        valueCode ??= Expression(value!);
-        Line(type is NubConstArrayType
-            ? $"__builtin_memcpy({target}, {valueCode}, sizeof({CType.Create(type)}));"
-            : $"{target} = {valueCode};");
+        Line(type is NubConstArrayType ? MemoryCopy(type, target, value) + ";" : $"{target} = {value};");
     }
+
+    /// <summary>
+    /// A const array cannot be assigned in C, so its bytes are copied.
+    /// </summary>
+    private static string MemoryCopy(NubType type, string target, string value) => $"__builtin_memcpy({target}, {value}, sizeof({CType.Create(type)}))";
+
+    private string Braces(List<ExpressionNode> values) => $"{{ {string.Join(", ", values.Select(Expression))} }}";
 
     private static string SliceData(string slice, NubType elementType) => $"(({CType.Create(new NubPointerType(elementType))}){slice}.data)";
 
@@ -378,7 +385,7 @@ public sealed class Generator(CompilationUnit unit)
     private string ArrayLiteral(NubType type, List<ExpressionNode> values)
     {
         var arrayType = type is NubArrayType array ? CType.Create(array.ElementType) + "[]" : CType.Create(type);
-        return $"({arrayType}){{ {string.Join(", ", values.Select(Expression))} }}";
+        return $"({arrayType}){Braces(values)}";
     }
 
     /// <summary>
@@ -389,7 +396,7 @@ public sealed class Generator(CompilationUnit unit)
     {
         var type = CType.Create(initializer.Type);
         var fields = new List<string>();
-        var copies = new List<(string Field, NubType Type, ExpressionNode Value)>();
+        var copies = new List<(string Field, ExpressionNode Value)>();
         foreach (var (field, value) in initializer.Initializers)
         {
             if (value.Type is not NubConstArrayType)
@@ -398,11 +405,11 @@ public sealed class Generator(CompilationUnit unit)
             }
             else if (value is ConstArrayInitializerNode array)
             {
-                fields.Add($".{field} = {{ {string.Join(", ", array.Values.Select(Expression))} }}");
+                fields.Add($".{field} = {Braces(array.Values)}");
             }
             else
             {
-                copies.Add((field, value.Type, value));
+                copies.Add((field, value));
             }
         }
 
@@ -413,7 +420,7 @@ public sealed class Generator(CompilationUnit unit)
         }
 
         var temp = Temp("struct");
-        var copyCode = copies.Select(c => $"__builtin_memcpy({temp}.{c.Field}, {Expression(c.Value)}, sizeof({CType.Create(c.Type)})); ");
+        var copyCode = copies.Select(c => MemoryCopy(c.Value.Type, $"{temp}.{c.Field}", Expression(c.Value)) + "; ");
         return $"({{ {type} {temp} = {literal}; {string.Concat(copyCode)}{temp}; }})";
     }
 
