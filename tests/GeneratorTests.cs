@@ -1,3 +1,6 @@
+using NubLang.Ast;
+using NubLang.Generation;
+
 namespace NubLang.Tests;
 
 public class GeneratorTests
@@ -30,7 +33,7 @@ public class GeneratorTests
             export func shift(p: ^Point, by: i32) { p^.x = p^.x + by; p^.y = p^.y + by }
             export func total(points: []Point): i64 {
                 let sum: i64 = 0
-                for p, i in points { sum = sum + p.x * p.y + i }
+                for p, i in points { sum = sum + p.x * p.y + @interpret(i64, i) }
                 return sum
             }
             """), ("main.nub", MainModule("""
@@ -126,5 +129,30 @@ public class GeneratorTests
                 """)));
 
         Assert.Equal("6148914691236517205\n-9223372036854775808\n400\n-1\n3.5\n", output);
+    }
+
+    [Fact]
+    public void APointerToAFunction_IsDeclaredAndCalledThrough()
+    {
+        var (_, exitCode) = Nub.Run(("main.nub", MainModule("""
+                let f: func(i32): i32 = next
+                let p: ^func(i32): i32 = &f
+                let call = p^
+                return call(41)
+            }
+            func next(v: i32): i32 {
+                return v + 1
+            """)));
+
+        Assert.Equal(42, exitCode);
+    }
+
+    [Fact]
+    public void CType_MakesConstArraysPointersByDefault_AndKeepsTheirSizeWhenAsked()
+    {
+        var array = new NubConstArrayType(new NubIntType(true, 32), 4);
+
+        Assert.Equal("int32_t* a", CType.Create(array, "a"));
+        Assert.Equal("int32_t a[4]", CType.Create(array, "a", false));
     }
 }

@@ -32,7 +32,7 @@ public class TokenizerTests
     }
 
     [Fact]
-    public void Tokenize_CountsTheNewlineThatEndsAnUnclosedStringOnce()
+    public void Tokenize_ReportsAnUnclosedString_AndCountsTheNewlineThatEndsItOnce()
     {
         var tokenizer = new Tokenizer("a.nub", "\"open\nnext");
         tokenizer.Tokenize();
@@ -42,5 +42,8 @@ public class TokenizerTests
             new StringLiteralToken(new SourceSpan("a.nub", new(1, 1), new(1, 6)), "open"),
             new IdentifierToken(new SourceSpan("a.nub", new(2, 1), new(2, 5)), "next"),
         ], tokenizer.Tokens);
+        var diagnostic = Assert.Single(tokenizer.Diagnostics);
+        Assert.Equal("Unclosed string literal", diagnostic.Message);
+        Assert.Equal(new SourceSpan("a.nub", new(1, 6), new(1, 6)), diagnostic.Span);
     }
 }

@@ -45,11 +45,15 @@ public class TypeCheckerTests
                 let d = nope
                 let big: u8 = 300
                 let color = struct Shade { }
+                let point = struct Pair { x = true }
+                let same = 1 == false
                 let e: i64 = 3
                 return e
             }
             func twice(v: i64): i64 { return v }
+            func flag(v: i64): bool { return v }
             enum Shade { Dark }
+            struct Pair { x: i32 }
             """));
 
         Assert.Equal(
@@ -60,8 +64,21 @@ public class TypeCheckerTests
             "main.nub:6:13 There is no identifier named nope",
             "main.nub:7:19 Literal 300 does not fit type u8",
             "main.nub:8:17 The type of a struct initializer must be a struct",
+            "main.nub:9:35 Cannot assign bool to field x of type i32",
+            "main.nub:10:21 Right operand of type bool does not match left operand of type i64",
+            "main.nub:15:34 Cannot return i64 from a function that returns bool",
         ], Nub.Describe(diagnostics));
         Assert.True(units[1].Functions[0].Body!.Statements is [VariableDeclarationNode { Name: "e" }, ReturnNode]);
-        Assert.Equal(2, units[1].Functions.Count);
+        Assert.Equal(3, units[1].Functions.Count);
+    }
+
+    [Fact]
+    public void NameMangler_GivesEachArrayKindAndSizeItsOwnName()
+    {
+        var i32 = new NubIntType(true, 32);
+        string[] names = [NameMangler.Mangle(new NubArrayType(i32)), NameMangler.Mangle(new NubConstArrayType(i32, 4)),
+            NameMangler.Mangle(new NubConstArrayType(i32, 8)), NameMangler.Mangle(new NubSliceType(i32))];
+
+        Assert.Equal(4, names.Distinct().Count());
     }
 }

@@ -21,6 +21,8 @@ public static class NameMangler
         NubStringType        => "S",
         NubPointerType pt    => "P" + EncodeType(pt.BaseType),
         NubSliceType at      => "A" + EncodeType(at.ElementType),
+        NubArrayType arr     => "AR" + EncodeType(arr.ElementType),
+        NubConstArrayType ca => "CA" + ca.Size.ToString() + EncodeType(ca.ElementType),
         NubFuncType ft       => "FN(" + string.Join(",", ft.Parameters.Select(EncodeType)) + ")" + EncodeType(ft.ReturnType),
         NubStructType s      => "ST(" + s.Module + "." + s.Name + ")",
         _ => throw new NotSupportedException($"Cannot encode type: {node}"),

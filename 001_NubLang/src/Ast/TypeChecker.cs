@@ -167,9 +167,16 @@ public sealed class TypeChecker
         if (statement.Value is not null)
         {
             var functionReturnType = Scope.GetReturnType();
-            // The return value is checked with the function's return type as a hint but is not
-            // compared with that type afterwards.
+            // The return value is checked with the function's return type as a hint, then compared
+            // with it.
             value = CheckExpression(statement.Value, functionReturnType);
+            if (value.Type != functionReturnType)
+            {
+                throw new TypeCheckerException(Diagnostic
+                    .Error($"Cannot return {value.Type} from a function that returns {functionReturnType}")
+                    .At(statement.Value)
+                    .Build());
+            }
         }
 
         return new ReturnNode(statement.Tokens, value);
@@ -472,8 +479,8 @@ public sealed class TypeChecker
             case BinaryOperatorSyntax.Equal or BinaryOperatorSyntax.NotEqual:
                 {
                     var left = CheckExpression(expression.Left);
-                    // Only the left operand is validated. The right operand is just checked with
-                    // the left's type as a hint.
+                    // Only the left operand's kind is validated. The right operand is checked with
+                    // the left's type as a hint and must then have that type.
                     if (left.Type is not (NubIntType or NubFloatType or NubBoolType))
                     {
                         throw new TypeCheckerException(Diagnostic
@@ -483,7 +490,7 @@ public sealed class TypeChecker
                     }
                     // Comparisons give no hint to the left operand, so an integer literal there
                     // becomes i64 and the right operand is then widened to match.
-                    var right = CheckExpression(expression.Right, left.Type);
+                    var right = CheckRightOperand(expression.Right, left.Type);
 
                     return new BinaryExpressionNode(expression.Tokens, new NubBoolType(), left,
                         op, right);
@@ -499,7 +506,7 @@ public sealed class TypeChecker
                             .At(expression.Left)
                             .Build());
                     }
-                    var right = CheckExpression(expression.Right, left.Type);
+                    var right = CheckRightOperand(expression.Right, left.Type);
 
                     return new BinaryExpressionNode(expression.Tokens, new NubBoolType(), left,
                         op, right);
@@ -514,7 +521,7 @@ public sealed class TypeChecker
                             .At(expression.Left)
                             .Build());
                     }
-                    var right = CheckExpression(expression.Right, left.Type);
+                    var right = CheckRightOperand(expression.Right, left.Type);
 
                     return new BinaryExpressionNode(expression.Tokens, new NubBoolType(), left,
                         op, right);
@@ -532,7 +539,7 @@ public sealed class TypeChecker
                             .At(expression.Left)
                             .Build());
                     }
-                    var right = CheckExpression(expression.Right, left.Type);
+                    var right = CheckRightOperand(expression.Right, left.Type);
 
                     return new BinaryExpressionNode(expression.Tokens, left.Type, left, op, right);
                 }
@@ -549,7 +556,7 @@ public sealed class TypeChecker
                             .At(expression.Left)
                             .Build());
                     }
-                    var right = CheckExpression(expression.Right, left.Type);
+                    var right = CheckRightOperand(expression.Right, left.Type);
 
                     return new BinaryExpressionNode(expression.Tokens, left.Type, left, op, right);
                 }
@@ -567,13 +574,27 @@ public sealed class TypeChecker
                             .At(expression.Left)
                             .Build());
                     }
-                    var right = CheckExpression(expression.Right, left.Type);
+                    var right = CheckRightOperand(expression.Right, left.Type);
 
                     return new BinaryExpressionNode(expression.Tokens, left.Type, left, op, right);
                 }
         }
 
         throw new ArgumentOutOfRangeException();
+    }
+
+    private ExpressionNode CheckRightOperand(ExpressionSyntax right, NubType leftType)
+    {
+        var checkedRight = CheckExpression(right, leftType);
+        if (checkedRight.Type != leftType)
+        {
+            throw new TypeCheckerException(Diagnostic
+                .Error($"Right operand of type {checkedRight.Type} does not match left operand of type {leftType}")
+                .At(right)
+                .Build());
+        }
+
+        return checkedRight;
     }
 
     private UnaryExpressionNode CheckUnaryExpression(UnaryExpressionSyntax expression, NubType? expectedType)
@@ -942,21 +963,30 @@ public sealed class TypeChecker
         }
 
         // An unknown field is reported and skipped, so the rest of the initializer is still
-        // checked. Initializer values are not compared with the field type here.
+        // checked.
         Dictionary<string, ExpressionNode> initializers = new();
         foreach (var initializer in expression.Initializers)
         {
             var fieldType = structType.Fields.FirstOrDefault(x => x.Name == initializer.Key);
             if (fieldType is null)
             {
-                Diagnostics.AddRange(Diagnostic
+                Diagnostics.Add(Diagnostic
                     .Error("Struct " + structType.Name + " does not have a field named " + initializer.Key)
                     .At(initializer.Value)
                     .Build());
                 continue;
             }
 
-            initializers.Add(initializer.Key, CheckExpression(initializer.Value, fieldType.Type));
+            var value = CheckExpression(initializer.Value, fieldType.Type);
+            if (value.Type != fieldType.Type)
+            {
+                throw new TypeCheckerException(Diagnostic
+                    .Error($"Cannot assign {value.Type} to field {fieldType.Name} of type {fieldType.Type}")
+                    .At(initializer.Value)
+                    .Build());
+            }
+
+            initializers.Add(initializer.Key, value);
         }
 
         // A field with a default that is not given gets its default, checked in the struct's module.

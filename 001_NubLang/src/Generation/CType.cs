@@ -24,7 +24,7 @@ public static class CType
             NubConstArrayType arr => CreateConstArrayType(
                 arr,
                 variableName,
-                constArraysAsPointers
+                !constArraysAsPointers
             ),
             NubArrayType arr => CreateArrayType(arr, variableName),
             NubFuncType fn => CreateFuncType(fn, variableName),
@@ -65,8 +65,11 @@ public static class CType
 
     private static string CreatePointerType(NubPointerType ptr, string? varName)
     {
-        // A named pointer to a function type gets "*" after the whole C function-pointer text, not
-        // inside it.
+        // A pointer to a function type puts its "*" and name inside the function-pointer text.
+        if (ptr.BaseType is NubFuncType fn)
+        {
+            return CreateFuncType(fn, "*" + varName);
+        }
         return Create(ptr.BaseType, null) + "*" + (varName != null ? " " + varName : "");
     }
 

@@ -119,7 +119,7 @@ public sealed class Generator(CompilationUnit unit)
         Line("{");
         foreach (var field in structType.Fields)
         {
-            Line($"    {CType.Create(field.Type, field.Name)};");
+            Line($"    {CType.Create(field.Type, field.Name, false)};");
         }
 
         Line("};");
@@ -131,11 +131,11 @@ public sealed class Generator(CompilationUnit unit)
     {
         var parameters = prototype.Parameters.Count == 0
             ? "void"
-            : string.Join(", ", prototype.Parameters.Select(p => CType.Create(p.Type, p.Name, false)));
+            : string.Join(", ", prototype.Parameters.Select(p => CType.Create(p.Type, p.Name)));
         // The name and parameters go where a variable's name would, which also gives C's form for a
         // function that returns a function pointer.
         var declarator = $"{FunctionName(prototype.Module, prototype.Name, prototype.ExternSymbol)}({parameters})";
-        return CType.Create(prototype.ReturnType, declarator, false);
+        return CType.Create(prototype.ReturnType, declarator);
     }
 
     private void Line(string text = "")
@@ -265,7 +265,7 @@ public sealed class Generator(CompilationUnit unit)
         else if (returnNode.Value is not null)
         {
             result = Temp("result");
-            Line($"{CType.Create(_returnType, result, false)} = {Expression(returnNode.Value)};");
+            Line($"{CType.Create(_returnType, result)} = {Expression(returnNode.Value)};");
         }
 
         EmitDefers(0);
@@ -296,7 +296,7 @@ public sealed class Generator(CompilationUnit unit)
     /// </summary>
     private void EmitDeclaration(NubType type, string name, ExpressionNode? value, string? valueCode = null)
     {
-        var declaration = CType.Create(type, name);
+        var declaration = CType.Create(type, name, false);
         if (type is NubConstArrayType && value is ConstArrayInitializerNode initializer)
         {
             Line($"{declaration} = {Braces(initializer.Values)};");
@@ -327,7 +327,7 @@ public sealed class Generator(CompilationUnit unit)
     /// <summary>
     /// A const array cannot be assigned in C, so its bytes are copied.
     /// </summary>
-    private static string MemoryCopy(NubType type, string target, string value) => $"__builtin_memcpy({target}, {value}, sizeof({CType.Create(type)}))";
+    private static string MemoryCopy(NubType type, string target, string value) => $"__builtin_memcpy({target}, {value}, sizeof({CType.Create(type, null, false)}))";
 
     private string Braces(List<ExpressionNode> values) => $"{{ {string.Join(", ", values.Select(Expression))} }}";
 
@@ -359,7 +359,7 @@ public sealed class Generator(CompilationUnit unit)
             I16LiteralNode e => $"((int16_t){e.Value})",
             I32LiteralNode e => $"((int32_t){e.Value})",
             I64LiteralNode e => e.Value == long.MinValue ? "((int64_t)(-9223372036854775807LL - 1))" : $"((int64_t){e.Value}LL)",
-            SizeBuiltinNode e => $"((uint64_t)sizeof({CType.Create(e.TargetType)}))",
+            SizeBuiltinNode e => $"((uint64_t)sizeof({CType.Create(e.TargetType, null, false)}))",
             SliceIndexAccessNode e => $"{SliceData(Expression(e.Target), e.Type)}[{Expression(e.Index)}]",
             StringLiteralNode e => $"(string){{ sizeof(\"{e.Value}\") - 1, \"{e.Value}\" }}",
             StructFieldAccessNode e => $"{Expression(e.Target)}.{e.Field}",
@@ -384,7 +384,7 @@ public sealed class Generator(CompilationUnit unit)
     /// </summary>
     private string ArrayLiteral(NubType type, List<ExpressionNode> values)
     {
-        var arrayType = type is NubArrayType array ? CType.Create(array.ElementType) + "[]" : CType.Create(type);
+        var arrayType = type is NubArrayType array ? CType.Create(array.ElementType) + "[]" : CType.Create(type, null, false);
         return $"({arrayType}){Braces(values)}";
     }
 

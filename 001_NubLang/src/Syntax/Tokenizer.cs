@@ -314,7 +314,9 @@ public sealed class Tokenizer(string fileName, string content)
 
                 if (currentString == '\n')
                 {
-                    // The newline is not consumed; the main loop counts it.
+                    // The string is reported and kept; the newline is not consumed, so the main
+                    // loop counts it.
+                    Diagnostics.Add(Diagnostic.Error("Unclosed string literal").At(_fileName, _line, _column).Build());
                     break;
                 }
 
