@@ -12,7 +12,7 @@ namespace NubLang.Tests;
 public class LanguageServerTests
 {
     [Fact]
-    public async Task Server_PublishesOneFinalSetAndTheCOfEachFile_AndUpdatesAFileOnSave()
+    public async Task Server_PublishesOneFinalSetAndTheCOfEachFile_AndUpdatesAFileOnChangeAndSave()
     {
         var workspace = Directory.CreateTempSubdirectory("nub").FullName;
         var files = new Dictionary<string, string>
@@ -54,6 +54,12 @@ public class LanguageServerTests
             Assert.Empty(diagnostics["syntax.nub"]);
             Assert.Contains("void syntax_f(void)", outputs["syntax.nub"]);
             Assert.DoesNotContain("syntax_g", outputs["syntax.nub"]);
+
+            var typesUri = new Uri(Path.Combine(workspace, "types.nub")).AbsoluteUri;
+            await Send(server, new { jsonrpc = "2.0", method = "textDocument/didChange", @params = new { textDocument = new { uri = typesUri, version = 2 }, contentChanges = new[] { new { text = "module \"types\"\nfunc h(): i32 { return 1 }" } } } });
+
+            (diagnostics, _) = await ReceiveUntilOutputs(server, 4);
+            Assert.Empty(diagnostics["types.nub"]);
         }
         finally
         {

@@ -8,8 +8,9 @@ namespace NubLang.LSP;
 using static OmniSharp.Extensions.LanguageServer.Protocol.Server.Capabilities.TextDocumentSyncKind;
 
 /// <summary>
-/// Each open, change, save and close event goes through the same full re-read and regeneration of
-/// the workspace, so all four handlers behave identically.
+/// Each open, change, save and close event updates the file and regenerates the whole workspace.
+/// Open and change pass on the editor's text, which may not be saved; save and close re-read the
+/// file from disk.
 /// </summary>
 internal class TextDocumentSyncHandler(WorkspaceManager workspaceManager)
     : TextDocumentSyncHandlerBase
@@ -24,15 +25,14 @@ internal class TextDocumentSyncHandler(WorkspaceManager workspaceManager)
 
     public override Task<Unit> Handle(DidOpenTextDocumentParams request, CancellationToken cancellationToken)
     {
-        // Only the path is passed on; the workspace reads the file's contents from disk rather
-        // than from the request.
-        this._workspaceManager.UpdateFile(request.TextDocument.Uri.GetFileSystemPath());
+        this._workspaceManager.UpdateFile(request.TextDocument.Uri.GetFileSystemPath(), request.TextDocument.Text);
         return Unit.Task;
     }
 
     public override Task<Unit> Handle(DidChangeTextDocumentParams request, CancellationToken cancellationToken)
     {
-        this._workspaceManager.UpdateFile(request.TextDocument.Uri.GetFileSystemPath());
+        // The sync kind is full, so the last change holds the whole text.
+        this._workspaceManager.UpdateFile(request.TextDocument.Uri.GetFileSystemPath(), request.ContentChanges.Last().Text);
         return Unit.Task;
     }
 
@@ -44,6 +44,13 @@ internal class TextDocumentSyncHandler(WorkspaceManager workspaceManager)
 
     public override Task<Unit> Handle(DidCloseTextDocumentParams request, CancellationToken cancellationToken)
     {
+        // A file deleted on disk leaves the workspace.
+        if (!File.Exists(request.TextDocument.Uri.GetFileSystemPath()))
+        {
+            this._workspaceManager.RemoveFile(request.TextDocument.Uri.GetFileSystemPath());
+            return Unit.Task;
+        }
+
         this._workspaceManager.UpdateFile(request.TextDocument.Uri.GetFileSystemPath());
         return Unit.Task;
     }

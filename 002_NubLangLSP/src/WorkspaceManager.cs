@@ -51,11 +51,11 @@ public class WorkspaceManager
         this.Generate();
     }
 
-    public void UpdateFile(DocumentUri path)
+    public void UpdateFile(DocumentUri path, string? text = null)
     {
         var p = path.GetFileSystemPath();
-        // Reads the file's contents from disk.
-        var text = File.ReadAllText(p);
+        // Without the editor's text, reads the file's contents from disk.
+        text ??= File.ReadAllText(p);
         var lexer = new Tokenizer(p, text);
         lexer.Tokenize();
         var parser = new Parser();
