@@ -45,13 +45,14 @@ internal class TextDocumentSyncHandler(WorkspaceManager workspaceManager)
     public override Task<Unit> Handle(DidCloseTextDocumentParams request, CancellationToken cancellationToken)
     {
         // A file deleted on disk leaves the workspace.
-        if (!File.Exists(request.TextDocument.Uri.GetFileSystemPath()))
+        var path = request.TextDocument.Uri.GetFileSystemPath();
+        if (!File.Exists(path))
         {
-            this._workspaceManager.RemoveFile(request.TextDocument.Uri.GetFileSystemPath());
+            this._workspaceManager.RemoveFile(path);
             return Unit.Task;
         }
 
-        this._workspaceManager.UpdateFile(request.TextDocument.Uri.GetFileSystemPath());
+        this._workspaceManager.UpdateFile(path);
         return Unit.Task;
     }
 

@@ -977,16 +977,7 @@ public sealed class TypeChecker
                 continue;
             }
 
-            var value = CheckExpression(initializer.Value, fieldType.Type);
-            if (value.Type != fieldType.Type)
-            {
-                throw new TypeCheckerException(Diagnostic
-                    .Error($"Cannot assign {value.Type} to field {fieldType.Name} of type {fieldType.Type}")
-                    .At(initializer.Value)
-                    .Build());
-            }
-
-            initializers.Add(initializer.Key, value);
+            initializers.Add(initializer.Key, CheckFieldValue(initializer.Value, fieldType));
         }
 
         // A field with a default that is not given gets its default, checked in the struct's module.
@@ -996,16 +987,7 @@ public sealed class TypeChecker
             var defaultValue = structSyntax.Fields.First(x => x.Name == field.Name).Value!;
             using (BeginRootScope(structType.Module))
             {
-                var value = CheckExpression(defaultValue, field.Type);
-                if (value.Type != field.Type)
-                {
-                    throw new TypeCheckerException(Diagnostic
-                        .Error($"Cannot assign {value.Type} to field {field.Name} of type {field.Type}")
-                        .At(defaultValue)
-                        .Build());
-                }
-
-                initializers.Add(field.Name, value);
+                initializers.Add(field.Name, CheckFieldValue(defaultValue, field));
             }
         }
 
@@ -1022,6 +1004,20 @@ public sealed class TypeChecker
         }
 
         return new StructInitializerNode(expression.Tokens, structType, initializers);
+    }
+
+    private ExpressionNode CheckFieldValue(ExpressionSyntax value, NubStructFieldType field)
+    {
+        var checkedValue = CheckExpression(value, field.Type);
+        if (checkedValue.Type != field.Type)
+        {
+            throw new TypeCheckerException(Diagnostic
+                .Error($"Cannot assign {checkedValue.Type} to field {field.Name} of type {field.Type}")
+                .At(value)
+                .Build());
+        }
+
+        return checkedValue;
     }
 
     private BlockNode CheckBlock(BlockSyntax node)
