@@ -74,11 +74,11 @@ public class WorkspaceManager
         // Every file is re-checked and re-emitted on each update, not just the one that changed.
         foreach (var (path, tree) in this._syntaxTrees)
         {
-            var tc = new TypeChecker(tree, modules);
-            var units = tc.Check();
-            this._diagnosticsPublisher.Publish(path, [.. this._syntaxDiagnostics[path], .. tc.Diagnostics]);
-            this._compilationUnits[path] = units;
-            var generator = new Generator(units);
+            var typeChecker = new TypeChecker(tree, modules);
+            var unit = typeChecker.Check();
+            this._diagnosticsPublisher.Publish(path, [.. this._syntaxDiagnostics[path], .. typeChecker.Diagnostics]);
+            this._compilationUnits[path] = unit;
+            var generator = new Generator(unit);
             var code = generator.Emit();
 
             // One output notification is sent per file on every pass.

@@ -71,8 +71,8 @@ public readonly struct Variant<T1, T2>
     {
         switch (_value)
         {
-            case T2 f1:
-                value = f1;
+            case T2 f2:
+                value = f2;
                 return true;
             default:
                 value = default;

@@ -20,7 +20,7 @@ public static class NameMangler
         NubCStringType       => "CS",
         NubStringType        => "S",
         NubPointerType pt    => "P" + EncodeType(pt.BaseType),
-        NubSliceType at      => "A" + EncodeType(at.ElementType),
+        NubSliceType sl      => "A" + EncodeType(sl.ElementType),
         NubArrayType arr     => "AR" + EncodeType(arr.ElementType),
         NubConstArrayType ca => "CA" + ca.Size.ToString() + EncodeType(ca.ElementType),
         NubFuncType ft       => "FN(" + string.Join(",", ft.Parameters.Select(EncodeType)) + ")" + EncodeType(ft.ReturnType),

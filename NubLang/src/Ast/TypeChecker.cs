@@ -305,8 +305,8 @@ public sealed class TypeChecker
             FloatLiteralSyntax e => CheckLiteral(e, e.Value, expectedType, () => CheckFloatLiteral(e, expectedType)),
             MemberAccessSyntax e => CheckMemberAccess(e, expectedType),
             StructInitializerSyntax e => CheckStructInitializer(e, expectedType),
-            InterpretBuiltinSyntax intExpression =>
-                CheckExpression(intExpression.Target, expectedType) with { Type = ResolveType(intExpression.Type) },
+            InterpretBuiltinSyntax e =>
+                CheckExpression(e.Target, expectedType) with { Type = ResolveType(e.Type) },
             SizeBuiltinSyntax e => new SizeBuiltinNode(node.Tokens, new NubIntType(false, 64), ResolveType(e.Type)),
             FloatToIntBuiltinSyntax e => CheckFloatToInt(e, expectedType),
             _ => throw new ArgumentOutOfRangeException(nameof(node))
@@ -636,8 +636,7 @@ public sealed class TypeChecker
     {
         // The caller's expected type is not passed on, because it describes the dereferenced value
         // and not the pointer.
-        const NubType? expectedType = null;
-        var target = CheckExpression(expression.Target, expectedType);
+        var target = CheckExpression(expression.Target);
         if (target.Type is not NubPointerType pointerType)
         {
             throw new TypeCheckerException(Diagnostic
@@ -653,8 +652,7 @@ public sealed class TypeChecker
     {
         // The callee is checked without a hint, because the expected type belongs to the call's
         // result and not to the function value.
-        const NubType? expectedType = null;
-        var target = CheckExpression(expression.Expression, expectedType);
+        var target = CheckExpression(expression.Expression);
         if (target.Type is not NubFuncType funcType)
         {
             throw new TypeCheckerException(Diagnostic
@@ -711,7 +709,7 @@ public sealed class TypeChecker
 
         // A function name shadows an enum of the same name, and local variables shadow both, since
         // the scope lookup happens first.
-        var function = module.Functions(IsCurretModule(moduleName)).FirstOrDefault(x => x.Name == name);
+        var function = module.Functions(IsCurrentModule(moduleName)).FirstOrDefault(x => x.Name == name);
         if (function is not null)
         {
             // The prototype is resolved inside a root scope of its own module, so that unqualified
@@ -725,7 +723,7 @@ public sealed class TypeChecker
             }
         }
 
-        var enumDef = module.Enums(IsCurretModule(moduleName)).FirstOrDefault(x => x.Name == name);
+        var enumDef = module.Enums(IsCurrentModule(moduleName)).FirstOrDefault(x => x.Name == name);
         if (enumDef is not null)
         {
             return new EnumReferenceIntermediateNode(expression.Tokens, moduleName, name);
@@ -864,15 +862,14 @@ public sealed class TypeChecker
 
     private ExpressionNode CheckMemberAccess(MemberAccessSyntax expression, NubType? statementExpectedType)
     {
-        const NubType? expectedType = null;
-        var target = CheckExpression(expression.Target, expectedType);
+        var target = CheckExpression(expression.Target);
 
         // The enum member is folded into an integer literal of the enum's underlying type. For
         // example, a field with value 3 of a u8 enum becomes U8LiteralNode(3).
         if (target is EnumReferenceIntermediateNode { Module: var enumModuleName, Name: var enumName })
         {
             var enumDefinition =
-                _importedModules[enumModuleName].Enums(IsCurretModule(enumModuleName)).First(x => x.Name == enumName);
+                _importedModules[enumModuleName].Enums(IsCurrentModule(enumModuleName)).First(x => x.Name == enumName);
             var field = enumDefinition.Fields.FirstOrDefault(x => x.Name == expression.Member);
             if (field is null)
             {
@@ -1097,7 +1094,7 @@ public sealed class TypeChecker
         // When the type names no module, null is passed and the lookup counts as the current
         // module. Only an explicit module prefix that differs from the scope's module counts as
         // foreign.
-        var enumDef = module.Enums(IsCurretModule(customType.Module)).FirstOrDefault(x => x.Name == customType.Name);
+        var enumDef = module.Enums(IsCurrentModule(customType.Module)).FirstOrDefault(x => x.Name == customType.Name);
         if (enumDef is not null)
         {
             // An enum used as a type becomes its underlying integer type, and that is an unsigned
@@ -1105,7 +1102,7 @@ public sealed class TypeChecker
             return enumDef.Type is not null ? ResolveType(enumDef.Type) : new NubIntType(false, 64);
         }
 
-        var structDef = module.Structs(IsCurretModule(customType.Module)).FirstOrDefault(x => x.Name == customType.Name);
+        var structDef = module.Structs(IsCurrentModule(customType.Module)).FirstOrDefault(x => x.Name == customType.Name);
         if (structDef is null)
         {
             throw new TypeCheckerException(Diagnostic
@@ -1160,7 +1157,7 @@ public sealed class TypeChecker
         }
     }
 
-    private bool IsCurretModule(string? module)
+    private bool IsCurrentModule(string? module)
     {
         if (module is null)
         {

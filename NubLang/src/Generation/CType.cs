@@ -76,7 +76,7 @@ public static class CType
     private static string CreateConstArrayType(
         NubConstArrayType arr,
         string? varName,
-        bool inStructDef
+        bool keepSize
     )
     {
         // The element type is always made without a name, since the name must follow the whole
@@ -84,7 +84,7 @@ public static class CType
         string elementCType = Create(arr.ElementType, null);
         // When the flag is false, the array becomes a pointer to its element type, as C does with
         // array parameters. When true, a fixed size is kept, for example "int32_t buf[4]".
-        if (!inStructDef)
+        if (!keepSize)
         {
             return elementCType + "*" + (varName != null ? " " + varName : "");
         }
