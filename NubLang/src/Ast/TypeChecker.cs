@@ -169,14 +169,8 @@ public sealed class TypeChecker
             var functionReturnType = Scope.GetReturnType();
             // The return value is checked with the function's return type as a hint, then compared
             // with it.
-            value = CheckExpression(statement.Value, functionReturnType);
-            if (value.Type != functionReturnType)
-            {
-                throw new TypeCheckerException(Diagnostic
-                    .Error($"Cannot return {value.Type} from a function that returns {functionReturnType}")
-                    .At(statement.Value)
-                    .Build());
-            }
+            value = CheckValue(statement.Value, functionReturnType!,
+                type => $"Cannot return {type} from a function that returns {functionReturnType}");
         }
 
         return new ReturnNode(statement.Tokens, value);
@@ -583,19 +577,8 @@ public sealed class TypeChecker
         throw new ArgumentOutOfRangeException();
     }
 
-    private ExpressionNode CheckRightOperand(ExpressionSyntax right, NubType leftType)
-    {
-        var checkedRight = CheckExpression(right, leftType);
-        if (checkedRight.Type != leftType)
-        {
-            throw new TypeCheckerException(Diagnostic
-                .Error($"Right operand of type {checkedRight.Type} does not match left operand of type {leftType}")
-                .At(right)
-                .Build());
-        }
-
-        return checkedRight;
-    }
+    private ExpressionNode CheckRightOperand(ExpressionSyntax right, NubType leftType) =>
+        CheckValue(right, leftType, type => $"Right operand of type {type} does not match left operand of type {leftType}");
 
     private UnaryExpressionNode CheckUnaryExpression(UnaryExpressionSyntax expression, NubType? expectedType)
     {
@@ -1003,15 +986,19 @@ public sealed class TypeChecker
         return new StructInitializerNode(expression.Tokens, structType, initializers);
     }
 
-    private ExpressionNode CheckFieldValue(ExpressionSyntax value, NubStructFieldType field)
+    private ExpressionNode CheckFieldValue(ExpressionSyntax value, NubStructFieldType field) =>
+        CheckValue(value, field.Type, type => $"Cannot assign {type} to field {field.Name} of type {field.Type}");
+
+    /// <summary>
+    /// Checks the value with the type as a hint, then requires that type; the message is given the
+    /// value's type.
+    /// </summary>
+    private ExpressionNode CheckValue(ExpressionSyntax value, NubType type, Func<NubType, string> mismatch)
     {
-        var checkedValue = CheckExpression(value, field.Type);
-        if (checkedValue.Type != field.Type)
+        var checkedValue = CheckExpression(value, type);
+        if (checkedValue.Type != type)
         {
-            throw new TypeCheckerException(Diagnostic
-                .Error($"Cannot assign {checkedValue.Type} to field {field.Name} of type {field.Type}")
-                .At(value)
-                .Build());
+            throw new TypeCheckerException(Diagnostic.Error(mismatch(checkedValue.Type)).At(value).Build());
         }
 
         return checkedValue;
