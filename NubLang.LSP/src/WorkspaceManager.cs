@@ -90,6 +90,7 @@ public class WorkspaceManager
     {
         var p = path.GetFileSystemPath();
         this._syntaxTrees.Remove(p);
+        this._syntaxDiagnostics.Remove(p);
         this._compilationUnits.Remove(p);
     }
 
